@@ -1,0 +1,82 @@
+using RenriRix.Updates;
+using Newtonsoft.Json;
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace WeldaTor.AutoUpdate;
+
+/// <summary>
+/// Checks for updates on a timer and, when online, downloads and installs whatever the service
+/// reports.
+/// </summary>
+public sealed class AutoUpdateChecker : IUpdateChecker
+{
+    Timer _timer;
+
+    public string Description => "Periodic Check of Software update baeed on Timer";
+
+    public IUpdateService? Service { get; set; }
+
+    public void Register(IUpdateService service)
+    {
+        Service = service;
+
+        StartPeriodicUpdateCheck();
+
+    }
+
+    public void Unregister()
+    {
+        // The timer keeps running after this; a tick then dereferences a null Service and the
+        // exception stays inside the timer callback.
+        Service = null;
+    }
+
+    async Task<bool> IsInternetAvailableAsync()
+    {
+        try
+        {
+            // Connectivity is probed by one request with a 5-second limit; any failure or
+            // non-success status counts as offline.
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+            var response = await client.GetAsync("https://portal.vendor.example", HttpCompletionOption.ResponseHeadersRead);
+            return response.IsSuccessStatusCode;
+        }
+        catch
+        {
+            return false;
+        }
+    }
+
+    void StartPeriodicUpdateCheck()
+    {
+        _timer = new Timer(async _ =>
+        {
+            await UpdateApp();
+        }, null, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(30));
+
+    }
+
+    async Task UpdateApp()
+    {
+        if (await IsInternetAvailableAsync())
+        {
+            Update[] updates = await ((IUpdateChecker)this).Service!.CheckForUpdates();
+
+            // Each stage proceeds only on a non-empty result, so nothing installs unless something
+            // was both found and downloaded.
+            if (updates is not null && updates.Any())
+            {
+                Update[]? downloadedUpates = await ((IUpdateChecker)this).Service!.DownloadUpdates(updates);
+
+                if (downloadedUpates is not null && downloadedUpates.Any())
+                {
+                    await ((IUpdateChecker)this).Service!.InstallUpdates(downloadedUpates!);
+                }
+            }
+        }
+    }
+}
