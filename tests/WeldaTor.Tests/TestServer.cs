@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -50,6 +52,22 @@ public sealed class TestServer : IDisposable
         probe.Stop();
         return port;
     }
+
+    /// <summary>
+    /// Gets the project's stubs/ folder, found above the test's own folder.
+    /// </summary>
+    public static string StubsFolder()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+            dir = dir.Parent!;
+        return Path.Combine(dir.FullName, "stubs");
+    }
+
+    /// <summary>
+    /// Waits up to ten seconds for the condition.
+    /// </summary>
+    public static bool WaitFor(Func<bool> condition) => SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10));
 
     /// <summary>
     /// Writes a body with a 200 status.

@@ -25,6 +25,7 @@ namespace RenriRix.Updates
         public void Register(IUpdateService service)
         {
             Service = service;
+            OnAppStarted(EventArgs.Empty);
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace RenriRix.Updates
         public RenriRixUpdateChannel(string name)
         {
             Name = name;
-            Address = new Uri(SERVER_URL);
+            Address = new Uri(Environment.GetEnvironmentVariable("WELDATOR_UPDATE_URL") ?? SERVER_URL);
         }
 
         /// <summary>
@@ -75,7 +75,8 @@ namespace RenriRix.Updates
 
                 newUpdate.ApiResponse = updateInfo;
 
-                updates.Add(newUpdate);
+                if (version > currentVersion)
+                    updates.Add(newUpdate);
             }
 
             return updates.ToArray();

@@ -30,8 +30,8 @@ public sealed class AutoUpdateChecker : IUpdateChecker
 
     public void Unregister()
     {
-        // The timer keeps running after this; a tick then dereferences a null Service and the
-        // exception stays inside the timer callback.
+        // The timer stops first, so no tick runs without a Service.
+        _timer?.Dispose();
         Service = null;
     }
 
@@ -42,7 +42,7 @@ public sealed class AutoUpdateChecker : IUpdateChecker
             // Connectivity is probed by one request with a 5-second limit; any failure or
             // non-success status counts as offline.
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
-            var response = await client.GetAsync("https://portal.vendor.example", HttpCompletionOption.ResponseHeadersRead);
+            var response = await client.GetAsync(Environment.GetEnvironmentVariable("WELDATOR_PORTAL_URL") ?? "https://portal.vendor.example", HttpCompletionOption.ResponseHeadersRead);
             return response.IsSuccessStatusCode;
         }
         catch
