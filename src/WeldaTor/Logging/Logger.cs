@@ -11,10 +11,7 @@ public static class Logger
 {
     private static readonly object _sync = new object();
 
-    /// <summary>
-    /// Gets the full path of the log file.
-    /// </summary>
-    public static string LogFile { get; } = Path.Combine(
+    private static readonly string _logFile = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WeldaTor", "WeldaTor.log");
 
     /// <summary>
@@ -25,8 +22,8 @@ public static class Logger
     {
         lock (_sync)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(LogFile)!);
-            File.AppendAllText(LogFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {message}{Environment.NewLine}");
+            Directory.CreateDirectory(Path.GetDirectoryName(_logFile)!);
+            File.AppendAllText(_logFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {message}{Environment.NewLine}");
         }
     }
 }

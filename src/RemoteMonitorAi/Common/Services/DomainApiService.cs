@@ -25,7 +25,7 @@ namespace RemoteMonitorAi.Common.Services
             using (var client = new HttpClient())
             {
                 string json = await client.GetStringAsync(portal.TrimEnd('/') + "/api/domains");
-                return JsonConvert.DeserializeObject<List<DomainItem>>(json) ?? new List<DomainItem>();
+                return JsonConvert.DeserializeObject<List<DomainItem>>(json)!;
             }
         }
     }
