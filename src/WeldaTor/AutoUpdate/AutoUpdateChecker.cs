@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using WeldaTor.Logging;
 
 namespace WeldaTor.AutoUpdate;
 
@@ -30,7 +31,7 @@ public sealed class AutoUpdateChecker : IUpdateChecker
 
     public void Unregister()
     {
-        // The timer stops first, so no tick runs without a Service.
+        // The timer stops first, so no later tick starts without a Service.
         _timer?.Dispose();
         Service = null;
     }
@@ -53,9 +54,19 @@ public sealed class AutoUpdateChecker : IUpdateChecker
 
     void StartPeriodicUpdateCheck()
     {
+        // A timer from an earlier Register is stopped, so only one keeps ticking.
+        _timer?.Dispose();
         _timer = new Timer(async _ =>
         {
-            await UpdateApp();
+            // The callback is async void: an exception left here would end the process.
+            try
+            {
+                await UpdateApp();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log($"Periodic update check failed: {ex.Message}");
+            }
         }, null, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(30));
 
     }
