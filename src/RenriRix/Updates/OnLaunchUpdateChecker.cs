@@ -46,7 +46,7 @@ namespace RenriRix.Updates
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return GetType().GetHashCode();
         }
 
         /// <summary>

@@ -212,7 +212,7 @@ namespace RenriRix.Updates
 
         private string GetLocalFile(Update update)
             => Path.ChangeExtension(
-                Path.GetTempFileName(),
+                Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()),
                 Path.GetExtension(update.Filename));
 
         private async Task<bool> ValidateDownloadedUpdate(string localFile, Update update)
@@ -289,6 +289,7 @@ namespace RenriRix.Updates
                 }
 
                 var hash = hasher.ComputeHash(stream);
+                hasher.Dispose();
                 return Task.FromResult(BitConverter.ToString(hash).Replace("-", string.Empty));
             }
         }

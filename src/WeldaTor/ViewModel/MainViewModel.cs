@@ -49,8 +49,8 @@ namespace WeldaTor.ViewModel
                 execute: ExecuteSwitchDomain,
                 canExecute: () => HasSelection || IsSelectionEnabled == false);
 
-            // Fire-and-forget load; failures are swallowed inside LoadDomainsAsync, so an
-            // unreachable service leaves the list empty with no message.
+            // Fire-and-forget load; LoadDomainsAsync shows a message when the service fails, and
+            // the list stays empty.
             _ = LoadDomainsAsync();
         }
 
@@ -284,8 +284,10 @@ namespace WeldaTor.ViewModel
                 // it.
                 RestoreSavedDomain();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Unable to load domains:\n" + ex.Message,
+                    "Load Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 
