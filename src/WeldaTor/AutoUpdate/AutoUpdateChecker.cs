@@ -75,17 +75,17 @@ public sealed class AutoUpdateChecker : IUpdateChecker
     {
         if (await IsInternetAvailableAsync())
         {
-            Update[] updates = await ((IUpdateChecker)this).Service!.CheckForUpdates();
+            Update[] updates = await Service!.CheckForUpdates();
 
             // Each stage proceeds only on a non-empty result, so nothing installs unless something
             // was both found and downloaded.
             if (updates is not null && updates.Any())
             {
-                Update[]? downloadedUpates = await ((IUpdateChecker)this).Service!.DownloadUpdates(updates);
+                Update[]? downloadedUpates = await Service!.DownloadUpdates(updates);
 
                 if (downloadedUpates is not null && downloadedUpates.Any())
                 {
-                    await ((IUpdateChecker)this).Service!.InstallUpdates(downloadedUpates!);
+                    await Service!.InstallUpdates(downloadedUpates!);
                 }
             }
         }
