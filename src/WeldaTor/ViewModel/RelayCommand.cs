@@ -12,7 +12,7 @@ namespace WeldaTor.ViewModel
         /// Adapts parameterless delegates by ignoring the command parameter.
         /// </summary>
         public RelayCommand(Action execute, Func<bool> canExecute = null)
-            : this(_ => execute(), canExecute == null ? (Func<object, bool>?)null : _ => canExecute()) { }
+            : this(_ => execute(), canExecute == null ? null : _ => canExecute()) { }
 
         public RelayCommand(Action<object> execute, Func<object, bool> canExecute = null)
         {
