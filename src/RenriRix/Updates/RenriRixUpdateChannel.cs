@@ -192,15 +192,14 @@ namespace RenriRix.Updates
                 case WebExceptionStatus.ProtocolError:
                     if (ex.Response is HttpWebResponse errorResponse)
                     {
-                        int statusCode = (int)errorResponse.StatusCode;
-                        switch (statusCode)
+                        switch (errorResponse.StatusCode)
                         {
-                            case 408:
-                            case 429:
-                            case 500:
-                            case 502:
-                            case 503:
-                            case 504:
+                            case HttpStatusCode.RequestTimeout:
+                            case HttpStatusCode.TooManyRequests:
+                            case HttpStatusCode.InternalServerError:
+                            case HttpStatusCode.BadGateway:
+                            case HttpStatusCode.ServiceUnavailable:
+                            case HttpStatusCode.GatewayTimeout:
                                 return true;
                         }
                     }
