@@ -24,9 +24,8 @@ public class GuardianProcessController
     {
         try
         {
-            bool guardianRunning = false;
             Process[] processes = Process.GetProcessesByName(GUARDIAN_PROCESS_NAME);
-            guardianRunning = processes.Count() > 0;
+            bool guardianRunning = processes.Count() > 0;
 
 
             if (!guardianRunning)
@@ -39,7 +38,7 @@ public class GuardianProcessController
                 processInfo.CreateNoWindow = true;
                 string destinationDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), WeldaTor_FOLDER, WeldaTor_FOLDER);
                 processInfo.WorkingDirectory = destinationDirectory;
-                var process = Process.Start(processInfo);
+                Process.Start(processInfo);
                 Logger.Log("Doctor Gaurdian Process started.");
             }
 
@@ -58,9 +57,8 @@ public class GuardianProcessController
     {
         try
         {
-            bool guardianRunning = false;
             Process[] processes = Process.GetProcessesByName(GUARDIAN_PROCESS_NAME);
-            guardianRunning = processes.Count() > 0;
+            bool guardianRunning = processes.Count() > 0;
 
 
             if (guardianRunning)
