@@ -266,8 +266,7 @@ namespace WeldaTor.ViewModel
         {
             try
             {
-                List<DomainItem> domains = await _apiService.GetDomainsAsync();
-                _allDomains = domains;
+                _allDomains = await _apiService.GetDomainsAsync();
 
                 // This copy is redone by ApplyFilter right after, which also applies any search
                 // typed during loading.
